@@ -10,7 +10,6 @@ using Plugin.Sdk.Interfaces;
 using Plugin.Sdk.Services;
 using Plugin.Sdk.Wpf.Extensions;
 using Plugin.Sdk.Wpf.Interfaces;
-using Plugin.Sdk.Wpf.Providers;
 using ReactiveUI;
 using Resto.Front.Api;
 using Serilog;
@@ -161,6 +160,7 @@ namespace Plugin.App.EventsHandlers
         public void Dispose()
         {
             _subscription.Dispose();
+            _loyaltyBtnSubscription?.Dispose();
             GC.SuppressFinalize(this);
         }
     }

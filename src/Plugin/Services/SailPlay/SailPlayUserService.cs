@@ -16,7 +16,7 @@ namespace Plugin.App.Services.SailPlay
 
         public UserData GetUserData(IClient orderClient)
         {
-            var phone = orderClient.Phones.FirstOrDefault(x => x.IsMain)?.Value;
+            var phone = MainPhone(orderClient);
             if (!string.IsNullOrWhiteSpace(phone))
                 return GetUserDataByPhone(phone);
             return string.IsNullOrWhiteSpace(orderClient.CardNumber) ? null : GetUserData(orderClient.CardNumber);
@@ -34,8 +34,10 @@ namespace Plugin.App.Services.SailPlay
             var orderClient = orderUserService.GetOrderClient(order);
             var userData = orderClient == null ? null : GetUserData(orderClient);
             if (userData?.StatusCode == ResponceStatusCode.UserNotFound)
-                userData = CreateGuest(orderClient.Phones.FirstOrDefault(x => x.IsMain)?.Value, orderClient.CardNumber);
+                userData = CreateGuest(MainPhone(orderClient), orderClient.CardNumber);
             return userData?.Status == ResponceStatus.Ok;
         }
+
+        private static string MainPhone(IClient orderClient) => orderClient.Phones.FirstOrDefault(x => x.IsMain)?.Value;
     }
 }

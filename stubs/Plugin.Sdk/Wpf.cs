@@ -29,7 +29,6 @@ namespace Plugin.Sdk.Wpf.Services
         protected void Load() => Theme = IsDarkTheme ? "Themes/Dark.xaml" : "Themes/Light.xaml";
     }
 
-    // Shows the notification among the host's messages instead of a WPF window
     public class DialogService(IOperationService operations) : Interfaces.IDialogService
     {
         public void ShowNotification(string title, string text, string button) =>
@@ -46,7 +45,6 @@ namespace Plugin.Sdk.Wpf.Extensions
 {
     public static class ViewManagerExtensions
     {
-        // Asks for a PIN: true only for a host user with administrator rights
         public static bool CheckAdminPermission(this IViewManager viewManager)
         {
             var pin = viewManager.ShowInputDialog("Введите пин-код администратора");

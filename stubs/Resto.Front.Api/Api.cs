@@ -92,7 +92,7 @@ namespace Resto.Front.Api.Data.Brd
 
 namespace Resto.Front.Api.Data.Common
 {
-    public class EntityChangedEventArgs<T>(T entity) { public T Entity { get; } = entity; }
+    public record EntityChangedEventArgs<T>(T Entity);
 }
 
 namespace Resto.Front.Api.Data.Security

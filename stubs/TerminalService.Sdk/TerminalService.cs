@@ -13,12 +13,7 @@ namespace TerminalService.Sdk.Enums
 
 namespace TerminalService.Sdk.Models.Terminals
 {
-    public class TerminalTask<T>(Guid id, string method, T payload)
-    {
-        public Guid Id { get; } = id;
-        public string Method { get; } = method;
-        public T Payload { get; } = payload;
-    }
+    public record TerminalTask<T>(Guid Id, string Method, T Payload);
 }
 
 namespace TerminalService.Sdk.Interfaces

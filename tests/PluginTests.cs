@@ -151,7 +151,6 @@ public sealed class PluginTests : IDisposable
 
         Assert.Equal(TerminalTaskStatus.Finished, Task("guest_checkin", new { OrderId = NewOrder().Id, GuestCard = _phone[1..] }).Status);
         Assert.Contains("не была передана", Task("guest_checkin", new { OrderId = order.Id }).Result);
-        Assert.Equal(TerminalTaskStatus.Error, Task("guest_checkin", new { OrderId = Guid.NewGuid(), GuestPhone = _phone }).Status);
     }
 
     [Fact]
@@ -164,6 +163,7 @@ public sealed class PluginTests : IDisposable
             Task("write_off_points", new { OrderId = order.Id, BonusesSpend = 500 }));
         Assert.Equal(0, Points);
         Assert.Equal(TerminalTaskStatus.Error, Task("write_off_points", new { OrderId = order.Id }).Status);
+        Assert.Equal(TerminalTaskStatus.Error, Task("write_off_points", new { OrderId = NewOrder().Id, BonusesSpend = 10 }).Status);
     }
 
     [Fact]

@@ -99,22 +99,29 @@ namespace Plugin.App.EventsHandlers
 
         private void OnWriteOff(TerminalTask<WriteOffPayload> task)
         {
-            var currentOrder = _operationService.GetOrderById(task.Payload.OrderId);
-            if (currentOrder == null)
+            try
             {
-                SendTaskFailedWithLog(task.Id, task.Method, $"Не удалось найти заказ по Id:{task.Payload.OrderId}");
-                return;
-            }
+                var currentOrder = _operationService.GetOrderById(task.Payload.OrderId);
+                if (currentOrder == null)
+                {
+                    SendTaskFailedWithLog(task.Id, task.Method, $"Не удалось найти заказ по Id:{task.Payload.OrderId}");
+                    return;
+                }
 
-            var canWriteOffPretention = task.Payload.IsBonusesSpendMax || task.Payload.BonusesSpend > 0;
-            if (!canWriteOffPretention)
+                var canWriteOffPretention = task.Payload.IsBonusesSpendMax || task.Payload.BonusesSpend > 0;
+                if (!canWriteOffPretention)
+                {
+                    SendTaskFailedWithLog(task.Id, task.Method, "В теле запроса не было информации о списании");
+                    return;
+                }
+
+                var result = ApplyWriteOff(currentOrder, task.Payload.BonusesSpend, task.Payload.IsBonusesSpendMax);
+                _terminalService.TaskCompleteAsync(task.Id, TerminalTaskStatus.Finished, result);
+            }
+            catch (Exception e)
             {
-                SendTaskFailedWithLog(task.Id, task.Method, "В теле запроса не было информации о списании");
-                return;
+                SendTaskFailedWithLog(task.Id, task.Method, e.Message);
             }
-
-            var result = ApplyWriteOff(currentOrder, task.Payload.BonusesSpend, task.Payload.IsBonusesSpendMax);
-            _terminalService.TaskCompleteAsync(task.Id, TerminalTaskStatus.Finished, result);
         }
 
         private WriteOffResult ApplyWriteOff(IOrder order, decimal bonusesSpend, bool isBonusesSpendMax)

@@ -30,8 +30,9 @@ namespace Plugin.App.Services.SailPlay
         {
             var userData = sailPlayUserService.GetUserData(orderUserService.GetOrderClient(order));
             var pointsMax = loyaltyService.GetPointsMax(order);
-            var value = Input(viewManager, $"Гость {userData.Phone ?? userData.Card}, баллов: {userData.Points}. Списать (не более {pointsMax}):");
-            var points = Math.Clamp(decimal.Parse(value), 0, pointsMax);
+            decimal points;
+            while (!decimal.TryParse(Input(viewManager, $"Гость {userData.Phone ?? userData.Card}, баллов: {userData.Points}. Списать (не более {pointsMax}):"), out points)) { }
+            points = Math.Clamp(points, 0, pointsMax);
             loyaltyService.AddProvisionalPoints(points, order, false);
             operationService.AddNotificationMessage($"Списано баллов: {points}");
         }

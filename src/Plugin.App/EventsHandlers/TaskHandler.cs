@@ -108,8 +108,8 @@ namespace Plugin.App.EventsHandlers
                     return;
                 }
 
-                var canWriteOffPretention = task.Payload.IsBonusesSpendMax || task.Payload.BonusesSpend > 0;
-                if (!canWriteOffPretention)
+                var isWriteOffRequested = task.Payload.IsBonusesSpendMax || task.Payload.BonusesSpend > 0;
+                if (!isWriteOffRequested)
                 {
                     SendTaskFailedWithLog(task.Id, task.Method, "В теле запроса не было информации о списании");
                     return;

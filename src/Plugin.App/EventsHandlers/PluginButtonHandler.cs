@@ -128,7 +128,7 @@ namespace Plugin.App.EventsHandlers
             }
         }
 
-        private void SendSailPlayNomenclature((Resto.Front.Api.UI.IViewManager Item1, Resto.Front.Api.IReceiptPrinter Item2) arg)
+        private void SendSailPlayNomenclature((Resto.Front.Api.UI.IViewManager, Resto.Front.Api.IReceiptPrinter) arg)
         {
             try
             {

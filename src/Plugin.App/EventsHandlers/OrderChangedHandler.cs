@@ -92,9 +92,7 @@ namespace Plugin.App.EventsHandlers
                 {
                     var client = _operationService.GetClientById(orderClientId);
 
-                    string info = $"{client.Name} {client.Phones.FirstOrDefault(x => x.IsMain)?.Value} {client.CardNumber}";
-
-                    return info;
+                    return $"{client.Name} {client.Phones.FirstOrDefault(x => x.IsMain)?.Value} {client.CardNumber}";
                 }
                 catch (EntityNotFoundException)
                 {
